@@ -32,14 +32,18 @@ public class StuffFileEntryTests
     [Fact]
     public void GetBytesAndGetStreamGiveExactlyTheEntry()
     {
-        var readme = Sample.LoadAll().Single(e => e.Name == "readme.txt");
-
+        var entries = Sample.LoadAll();
+        var readme = entries.Single(e => e.Name == "readme.txt");
         Assert.Equal("Sample game folder for the model viewer.\n", Encoding.ASCII.GetString(readme.GetBytes()));
-        using (var stream = readme.GetStream())
+
+        // The ship's description is followed by its mesh in the archive: a read stops at its end.
+        var red = entries.Single(e => e.FullName == Sample.Alpha);
+        using (var stream = red.GetStream())
         {
             var buffer = new byte[4096];
-            Assert.Equal(readme.Length, stream.Read(buffer, 0, buffer.Length));
+            Assert.Equal(red.Length, stream.Read(buffer, 0, buffer.Length));
             Assert.Equal(0, stream.Read(buffer, 0, buffer.Length));
+            Assert.StartsWith("type: \"EveShip\"", Encoding.ASCII.GetString(buffer));
         }
     }
 
