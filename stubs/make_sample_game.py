@@ -32,8 +32,8 @@ def gr2(points, groups, triangles):
 
 
 def area(index, maps, parameters):
-    lines = ['        -   type: "Tr2MeshArea"', '            index: %s' % index, '            effect:',
-             '                type: "Tr2Effect"', '                resources:']
+    lines = ['        -   type: "MeshArea"', '            index: %s' % index, '            effect:',
+             '                type: "Effect"', '                resources:']
     for name, path in maps:
         lines += ['                -   name: "%s"' % name, '                    resourcePath: "res:/%s"' % path]
     lines.append('                parameters:' + ('' if parameters else ' []'))
@@ -44,8 +44,8 @@ def area(index, maps, parameters):
 
 
 def red(name, centre, radius, areas):
-    lines = ['type: "EveShip"', 'name: "%s"' % name, 'boundingSphereCenter: %s' % centre,
-             'boundingSphereRadius: %s' % radius, 'highDetailMesh:', '    object:', '        type: "Tr2Mesh"',
+    lines = ['type: "Ship"', 'name: "%s"' % name, 'boundingSphereCenter: %s' % centre,
+             'boundingSphereRadius: %s' % radius, 'highDetailMesh:', '    object:', '        type: "Mesh"',
              '        geometryResPath: "res:/dx9/model/ship/%s/%s.gr2"' % (name, name), '        opaqueAreas:']
     for a in areas:
         lines += a

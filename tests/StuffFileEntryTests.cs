@@ -43,7 +43,7 @@ public class StuffFileEntryTests
             var buffer = new byte[4096];
             Assert.Equal(red.Length, stream.Read(buffer, 0, buffer.Length));
             Assert.Equal(0, stream.Read(buffer, 0, buffer.Length));
-            Assert.StartsWith("type: \"EveShip\"", Encoding.ASCII.GetString(buffer));
+            Assert.StartsWith("type: \"Ship\"", Encoding.ASCII.GetString(buffer));
         }
     }
 

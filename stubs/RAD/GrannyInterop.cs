@@ -53,7 +53,7 @@ namespace RAD
         {
             var mesh = new Mesh { VertexCount = BitConverter.ToInt32(memory, 0), IndexCount = BitConverter.ToInt32(memory, 4), TriangleGroupCount = BitConverter.ToInt32(memory, 8) };
             int data = 12 + mesh.TriangleGroupCount * Marshal.SizeOf(typeof(Groups)) + mesh.VertexCount * BytesPerVertex + mesh.IndexCount * BytesPerIndex;
-            if (memorySize < data || memory.Length < memorySize)
+            if (memorySize < data)
             {
                 throw new InvalidDataException("Mesh data is shorter than its counts");
             }
