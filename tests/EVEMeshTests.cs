@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading.Tasks;
 using Microsoft.Xna.Framework.Graphics;
 using Stuff;
 using TriExporterNET.Engine;
@@ -63,6 +64,28 @@ public class EVEMeshTests
         Assert.Equal(new[] { 0.6f, 0.5f, 0.4f, 1f }, mesh.meshParts[0].MaterialDiffuseColor);
         Assert.Null(mesh.meshParts[1].DiffuseMap);
         Assert.Equal(new[] { 0.5f, 0.5f, 0.5f, 1f }, mesh.meshParts[1].MaterialDiffuseColor);
+    }
+
+    [Fact]
+    public void AnAreaWithoutADiffuseMapLeavesItsPartWithoutOne()
+    {
+        var mesh = Load(red => red.Substring(0, red.IndexOf("index: 1")) + red.Substring(red.IndexOf("index: 1")).Replace("\"DiffuseMap\"", "\"DetailMap\""));
+
+        Assert.Equal(Ship + "_d.dds", mesh.meshParts[0].DiffuseMap);
+        Assert.Null(mesh.meshParts[1].DiffuseMap);
+        Assert.Equal(new[] { 0.1f, 0.2f, 0.3f, 1f }, mesh.meshParts[1].MaterialDiffuseColor);
+    }
+
+    [Fact]
+    public void AShipLoadsWithoutASkyWhenNoCubeMapLoads()
+    {
+        var entries = Sample.LoadAll().Where(e => !e.FullName.EndsWith("_cube.dds")).ToList();
+        Assert.Equal(2, new EVEMesh(new GraphicsDevice(), Sample.Alpha, entries).meshParts.Count);
+
+        var text = entries.Single(e => e.FullName.EndsWith("readme.txt"));
+        entries.Add(new StuffFileEntry { FullName = @"res\dx9\texture\universe\text_cube.dds", StuffFullName = text.StuffFullName, Offset = text.Offset, Length = text.Length });
+        Assert.True(Task.Run(() => new EVEMesh(new GraphicsDevice(), Sample.Alpha, entries)).Wait(10000));
+        Assert.Null(EVEMesh.cube);
     }
 
     [Fact]

@@ -32,6 +32,10 @@ public class RedObjectTests
             "        line\"\n" +
             "    values: [1,\n" +
             "        2, 3]\n" +
+            "    spaced: [4,\n" +
+            "        5]  \n" +
+            "    quoted: \"two\n" +
+            "        lines\"\t\n" +
             "    empty: []\n" +
             "list:\n" +
             "-   name: \"a\"\n" +
@@ -46,6 +50,8 @@ public class RedObjectTests
         Assert.Equal("\"Ship\"", red.type);
         Assert.Equal("\"multi line\"", red.object_.name);
         Assert.Equal("[1, 2, 3]", red.object_.values);
+        Assert.Equal("[4, 5]", red.object_.spaced);
+        Assert.Equal("\"two lines\"", red.object_.quoted);
         Assert.Empty((List<object>)red.object_.empty);
         var list = (List<object>)red.list;
         Assert.Equal(2, list.Count);

@@ -110,7 +110,7 @@ namespace Red
                     i++;
                     currentLine = sr.ReadLine();
                     value += " " + currentLine.Trim();
-                    while (!currentLine.EndsWith("]"))
+                    while (!currentLine.TrimEnd().EndsWith("]"))
                     {
                         i++;
                         currentLine = sr.ReadLine();
@@ -123,7 +123,7 @@ namespace Red
                     i++;
                     currentLine = sr.ReadLine();
                     value += " " + currentLine.Trim();
-                    while (!currentLine.EndsWith("\""))
+                    while (!currentLine.TrimEnd().EndsWith("\""))
                     {
                         i++;
                         currentLine = sr.ReadLine();

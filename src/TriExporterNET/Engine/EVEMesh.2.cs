@@ -27,12 +27,12 @@ namespace TriExporterNET.Engine
             if (cube != null) { cube.Dispose(); }
             var list = List.Where(x => x.FullName.EndsWith("_cube.dds") && x.FullName.Contains("universe")).ToList();
             bool outer = true;
-            // This loop only ends once a cube map loads. A bad file just makes it pick another one
-            // at random, and if no file loads it never ends. An empty list makes rnd.Next(0, 0)
-            // return 0, so list[0] throws.
-            while (outer)
+            // Cube maps are tried in random order, each once, until one loads. If none loads, the
+            // cube is left without a map.
+            while (outer && list.Count > 0)
             {
                 var thisfile = list[rnd.Next(0, list.Count)];
+                list.Remove(thisfile);
                 if (thisfile != null)
                 {
                     using (var s = thisfile.GetStream())
@@ -147,33 +147,35 @@ namespace TriExporterNET.Engine
                     t.IsTransparent = (bool)z.isTransparent;
                     //DiffuseMap
                     var dif = resources.FirstOrDefault(x => x.name == "\"DiffuseMap\"");
-                    var difs = dif.resourcePath.Replace(":", "").Replace("/", "\\").Replace("\"", "").ToLower();
-                    // Textures are cached by their normalized path, so a map shared by several
-                    // parts loads only once. A path that is not found in the package leaves the
-                    // part's map unset, and the check below tests for exactly that.
-                    if (!textures.ContainsKey(difs))
+                    if (dif != null)
                     {
-                        var entry = List.FirstOrDefault(x => x.FullName == difs);
-                        if (entry != null)
+                        var difs = dif.resourcePath.Replace(":", "").Replace("/", "\\").Replace("\"", "").ToLower();
+                        // Textures are cached by their normalized path, so a map shared by several
+                        // parts loads only once. A path that is not found in the package leaves the
+                        // part's map unset, and the check below tests for exactly that.
+                        if (!textures.ContainsKey(difs))
                         {
-                            using (var s = entry.GetStream())
+                            var entry = List.FirstOrDefault(x => x.FullName == difs);
+                            if (entry != null)
                             {
-                                Texture2D tex = null;
-                                DDSLib.DDSFromStream(s, device, 0, false, out tex);
-                                textures[difs] = tex;
+                                using (var s = entry.GetStream())
+                                {
+                                    Texture2D tex = null;
+                                    DDSLib.DDSFromStream(s, device, 0, false, out tex);
+                                    textures[difs] = tex;
+                                }
                             }
                         }
-                    }
-                    if (textures.ContainsKey(difs))
-                    {
-                        var mppart = meshParts[partIndex];
-                        mppart.DiffuseMap = difs;
+                        if (textures.ContainsKey(difs))
+                        {
+                            var mppart = meshParts[partIndex];
+                            mppart.DiffuseMap = difs;
+                        }
                     }
 
                     //glow map
                     var glow = resources.FirstOrDefault(x => x.name == "\"GlowNormalSpecularMap\"");
-                    // The glow, pgs and mask maps are optional. Only the diffuse map is looked up
-                    // without a null check.
+                    // The glow, pgs and mask maps are optional like the diffuse map.
                     if (glow != null)
                     {
                         var glows = glow.resourcePath.Replace(":", "").Replace("/", "\\").Replace("\"", "").ToLower();

@@ -39,6 +39,7 @@ namespace Microsoft.Windows.Forms.Xna
         int frameRate = 0;
         int frameCounter = 0;
         SpriteBatch spriteBatch;
+        EventHandler idle;
 
         class MyMgr : ContentManager
         {
@@ -69,8 +70,9 @@ namespace Microsoft.Windows.Forms.Xna
             spriteBatch = new SpriteBatch(GraphicsDevice);
 
             // Invalidating whenever the message queue empties makes the control repaint
-            // continuously, which drives the rotation and the fps count.
-            Application.Idle += delegate { Invalidate(); };
+            // continuously, which drives the rotation and the fps count, until the control is
+            // disposed.
+            Application.Idle += idle = delegate { Invalidate(); };
 
             // Every sky part uses this effect so the matrices and cube set in Draw apply when its
             // meshes draw.
@@ -258,6 +260,12 @@ namespace Microsoft.Windows.Forms.Xna
             spriteBatch.DrawString(font, fps, new Vector2(5, 5), Color.Black);
             spriteBatch.DrawString(font, fps, new Vector2(4, 4), Color.White);
             spriteBatch.End();
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            Application.Idle -= idle;
+            base.Dispose(disposing);
         }
 
         float rotation = 0;
