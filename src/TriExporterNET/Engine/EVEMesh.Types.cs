@@ -1,10 +1,8 @@
 namespace TriExporterNET.Engine
 {
-    using Microsoft.CSharp.RuntimeBinder;
     using Microsoft.Xna.Framework;
     using Microsoft.Xna.Framework.Graphics;
     using System;
-    using System.Runtime.CompilerServices;
 
     internal partial class EVEMesh
     {
@@ -19,7 +17,6 @@ namespace TriExporterNET.Engine
             public Vector2 TexCoord;
             public MVPTNTB(Vector3 p, Vector3 n, Vector3 tg, Vector3 bn, Vector2 t)
             {
-                this = new MVPTNTB();
                 this.Position = p;
                 this.TexCoord = t;
                 this.Normal = n;
@@ -32,10 +29,10 @@ namespace TriExporterNET.Engine
                 get
                 {
                     // Offsets are the fields' byte positions as declared: three-float vectors take
-                    // 12 bytes, giving 0, 12, 24 (0x18), 36 (0x24), then TexCoord at 48 (0x30), so
+                    // 12 bytes, giving 0, 12, 24, 36, then TexCoord at 48, so
                     // a vertex is 56 bytes. Reordering or retyping a field means changing these
                     // offsets.
-                    return new VertexDeclaration(new VertexElement[] { new VertexElement(0, VertexElementFormat.Vector3, VertexElementUsage.Position, 0), new VertexElement(12, VertexElementFormat.Vector3, VertexElementUsage.Normal, 0), new VertexElement(0x18, VertexElementFormat.Vector3, VertexElementUsage.Tangent, 0), new VertexElement(0x24, VertexElementFormat.Vector3, VertexElementUsage.Binormal, 0), new VertexElement(0x30, VertexElementFormat.Vector2, VertexElementUsage.TextureCoordinate, 0) });
+                    return new VertexDeclaration(new VertexElement[] { new VertexElement(0, VertexElementFormat.Vector3, VertexElementUsage.Position, 0), new VertexElement(12, VertexElementFormat.Vector3, VertexElementUsage.Normal, 0), new VertexElement(24, VertexElementFormat.Vector3, VertexElementUsage.Tangent, 0), new VertexElement(36, VertexElementFormat.Vector3, VertexElementUsage.Binormal, 0), new VertexElement(48, VertexElementFormat.Vector2, VertexElementUsage.TextureCoordinate, 0) });
                 }
             }
         }
