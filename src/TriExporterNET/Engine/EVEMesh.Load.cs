@@ -44,9 +44,9 @@ namespace TriExporterNET.Engine
                 }
             }
 
-            var grannyFile = List.FirstOrDefault(x => x.FullName == redfile);
+            var redEntry = List.FirstOrDefault(x => x.FullName == redfile);
             dynamic loadedRed;
-            using (var ms = grannyFile.GetStream()) { loadedRed = new Red.RedObject(ms); }
+            using (var ms = redEntry.GetStream()) { loadedRed = new Red.RedObject(ms); }
             dynamic graphicObject = null;
             try
             {
@@ -252,15 +252,15 @@ namespace TriExporterNET.Engine
 
 
                     //diffuse color
-                    var param = parameters.FirstOrDefault(x => x.name == "\"MaterialDiffuseColor\"");
-                    if (param != null)
+                    var diffuseColor = parameters.FirstOrDefault(x => x.name == "\"MaterialDiffuseColor\"");
+                    if (diffuseColor != null)
                     {
                         try
                         {
                             // The value is normally a bracketed list such as "[0.5,0.2,0.1,1]". It
                             // is parsed with the invariant culture so the decimal point reads the
                             // same on any system locale.
-                            string data = param.value.Replace("[", "").Replace("]", "");
+                            string data = diffuseColor.value.Replace("[", "").Replace("]", "");
                             meshParts[partIndex].MaterialDiffuseColor = data.Split(',').Select(x => float.Parse(x, CultureInfo.InvariantCulture)).ToArray();
                         }
                         catch
@@ -272,21 +272,21 @@ namespace TriExporterNET.Engine
                             try
                             {
                                 var data = meshParts[partIndex].MaterialDiffuseColor;
-                                data[0] = float.Parse(param.v1, CultureInfo.InvariantCulture);
-                                data[1] = float.Parse(param.v2, CultureInfo.InvariantCulture);
-                                data[2] = float.Parse(param.v3, CultureInfo.InvariantCulture);
+                                data[0] = float.Parse(diffuseColor.v1, CultureInfo.InvariantCulture);
+                                data[1] = float.Parse(diffuseColor.v2, CultureInfo.InvariantCulture);
+                                data[2] = float.Parse(diffuseColor.v3, CultureInfo.InvariantCulture);
                             }
                             catch { }
                         }
                     }
 
                     //MaskDiffuseColor
-                    var param2 = parameters.FirstOrDefault(x => x.name == "\"MaskDiffuseColor\"");
-                    if (param2 != null)
+                    var maskDiffuseColor = parameters.FirstOrDefault(x => x.name == "\"MaskDiffuseColor\"");
+                    if (maskDiffuseColor != null)
                     {
                         try
                         {
-                            string data = param2.value.Replace("[", "").Replace("]", "");
+                            string data = maskDiffuseColor.value.Replace("[", "").Replace("]", "");
                             meshParts[partIndex].MaskDiffuseColor = data.Split(',').Select(x => float.Parse(x, CultureInfo.InvariantCulture)).ToArray();
                         }
                         catch
@@ -294,9 +294,9 @@ namespace TriExporterNET.Engine
                             try
                             {
                                 var data = meshParts[partIndex].MaskDiffuseColor;
-                                data[0] = float.Parse(param2.v1, CultureInfo.InvariantCulture);
-                                data[1] = float.Parse(param2.v2, CultureInfo.InvariantCulture);
-                                data[2] = float.Parse(param2.v3, CultureInfo.InvariantCulture);
+                                data[0] = float.Parse(maskDiffuseColor.v1, CultureInfo.InvariantCulture);
+                                data[1] = float.Parse(maskDiffuseColor.v2, CultureInfo.InvariantCulture);
+                                data[2] = float.Parse(maskDiffuseColor.v3, CultureInfo.InvariantCulture);
                             }
                             catch
                             {
@@ -305,12 +305,12 @@ namespace TriExporterNET.Engine
                     }
 
                     //GlowColor
-                    var param4 = parameters.FirstOrDefault(x => x.name == "\"GlowColor\"");
-                    if (param4 != null)
+                    var glowColor = parameters.FirstOrDefault(x => x.name == "\"GlowColor\"");
+                    if (glowColor != null)
                     {
                         try
                         {
-                            string data = param4.value.Replace("[", "").Replace("]", "");
+                            string data = glowColor.value.Replace("[", "").Replace("]", "");
                             meshParts[partIndex].GlowColor = data.Split(',').Select(x => float.Parse(x, CultureInfo.InvariantCulture)).ToArray();
                         }
                         catch
@@ -318,9 +318,9 @@ namespace TriExporterNET.Engine
                             try
                             {
                                 var data = meshParts[partIndex].GlowColor;
-                                data[0] = float.Parse(param4.v1, CultureInfo.InvariantCulture);
-                                data[1] = float.Parse(param4.v2, CultureInfo.InvariantCulture);
-                                data[2] = float.Parse(param4.v3, CultureInfo.InvariantCulture);
+                                data[0] = float.Parse(glowColor.v1, CultureInfo.InvariantCulture);
+                                data[1] = float.Parse(glowColor.v2, CultureInfo.InvariantCulture);
+                                data[2] = float.Parse(glowColor.v3, CultureInfo.InvariantCulture);
                             }
                             catch
                             {
