@@ -89,7 +89,6 @@ namespace TriExporterNET.Engine
 
             // load index buffer
 
-            EVEMeshPart[] parts = null;
             int[] indices = new int[indexCount];
             // The array is pinned so the native copy can write straight into it; the handle is
             // freed right after the copy, before the array is used again.
@@ -106,7 +105,7 @@ namespace TriExporterNET.Engine
             // Each triangle group gives its first triangle, not its first index, so it is
             // multiplied by 3 to get the start position in the index buffer; a group with TriFirst
             // 10 starts at index 30.
-            parts = Enumerable.Range(0, triangleGroupCount).Select(x => IntPtr.Add(tgPtr, Marshal.SizeOf(typeof(Groups)) * x).Convert<Groups>()).Select(tg => new EVEMeshPart()
+            var parts = Enumerable.Range(0, triangleGroupCount).Select(x => IntPtr.Add(tgPtr, Marshal.SizeOf(typeof(Groups)) * x).Convert<Groups>()).Select(tg => new EVEMeshPart()
             {
                 TriangleCount = tg.TriCount,
                 TriangleFirst = tg.TriFirst * 3
@@ -143,8 +142,7 @@ namespace TriExporterNET.Engine
                 {
                     var resources = (List<dynamic>)z.effect.resources;
                     var parameters = (List<dynamic>)z.effect.parameters;
-                    var t = meshParts[partIndex];
-                    t.IsTransparent = (bool)z.isTransparent;
+                    meshParts[partIndex].IsTransparent = z.isTransparent;
                     //DiffuseMap
                     var dif = resources.FirstOrDefault(x => x.name == "\"DiffuseMap\"");
                     if (dif != null)
@@ -168,8 +166,7 @@ namespace TriExporterNET.Engine
                         }
                         if (textures.ContainsKey(difs))
                         {
-                            var mppart = meshParts[partIndex];
-                            mppart.DiffuseMap = difs;
+                            meshParts[partIndex].DiffuseMap = difs;
                         }
                     }
 
@@ -194,8 +191,7 @@ namespace TriExporterNET.Engine
                         }
                         if (textures.ContainsKey(glows))
                         {
-                            var mppart = meshParts[partIndex];
-                            mppart.GlowNormalSpecularMap = glows;
+                            meshParts[partIndex].GlowNormalSpecularMap = glows;
                         }
                     }
 
@@ -219,8 +215,7 @@ namespace TriExporterNET.Engine
                         }
                         if (textures.ContainsKey(pgss))
                         {
-                            var mppart = meshParts[partIndex];
-                            mppart.Pgs = pgss;
+                            meshParts[partIndex].Pgs = pgss;
                         }
                     }
 
@@ -244,8 +239,7 @@ namespace TriExporterNET.Engine
                         }
                         if (textures.ContainsKey(masks))
                         {
-                            var mppart = meshParts[partIndex];
-                            mppart.MaskMap = masks;
+                            meshParts[partIndex].MaskMap = masks;
                         }
                     }
 
