@@ -19,7 +19,7 @@ namespace Microsoft.Windows.Forms.Xna
         {
             get { return model; }
             // A new model starts at the default distance; assigning null keeps the zoom offset.
-            set { model = value; if (model != null) { smth = 0; } }
+            set { model = value; if (model != null) { zoomOffset = 0; } }
         }
         EVEMesh model;
         Effect SkySphereEffect;
@@ -34,16 +34,16 @@ namespace Microsoft.Windows.Forms.Xna
         SpriteFont font;
         Stopwatch timer;
         bool rotationenabled = true;
-        float smth = 0;
+        float zoomOffset = 0;
         TextureCube cube;
         int frameRate = 0;
         int frameCounter = 0;
         SpriteBatch spriteBatch;
         EventHandler idle;
 
-        class MyMgr : ContentManager
+        class ResourceContentManager : ContentManager
         {
-            public MyMgr(IServiceProvider provider) :
+            public ResourceContentManager(IServiceProvider provider) :
                 base(provider)
             {
             }
@@ -60,7 +60,7 @@ namespace Microsoft.Windows.Forms.Xna
         {
             timer = Stopwatch.StartNew();
 
-            var cm = new MyMgr(this.Services);
+            var cm = new ResourceContentManager(this.Services);
 
             font = cm.Load<SpriteFont>("SpriteFont1");
             SkySphereEffect = cm.Load<Effect>("SkySphere");
@@ -118,11 +118,11 @@ namespace Microsoft.Windows.Forms.Xna
                 modelRadius = model.modelRadius;
 
                 // The camera sits above and behind the center at (0, d, 2d) with d = modelRadius +
-                // smth; for radius 10 that is (0, 10, 20). Once d drops below zero the camera
+                // zoomOffset; for radius 10 that is (0, 10, 20). Once d drops below zero the camera
                 // passes through to the other side.
                 Vector3 cameraPosition = modelCenter;
-                cameraPosition.Z += (modelRadius + smth) * 2;
-                cameraPosition.Y += (modelRadius + smth);
+                cameraPosition.Z += (modelRadius + zoomOffset) * 2;
+                cameraPosition.Y += (modelRadius + zoomOffset);
 
                 float aspectRatio = GraphicsDevice.Viewport.AspectRatio;
 
@@ -280,10 +280,10 @@ namespace Microsoft.Windows.Forms.Xna
                 case Keys.Up:
                     // Each press moves 1% of the radius from the last drawn frame; before any
                     // model is drawn the radius is 0 and this does nothing.
-                    smth -= modelRadius / 100;
+                    zoomOffset -= modelRadius / 100;
                     break;
                 case Keys.Down:
-                    smth += modelRadius / 100;
+                    zoomOffset += modelRadius / 100;
                     break;
                 case Keys.Left:
                     // Manual steps apply only while paused, since Draw otherwise overwrites the
